@@ -1,5 +1,4 @@
 using System;
-using Android.Widget;
 using LibVLCSharp.Shared;
 using Xamarin.Essentials;
 

@@ -22,9 +22,7 @@ namespace DrabeTor.UI
         /// </summary>
         async void AboutPage_AppearingAsync(System.Object sender, System.EventArgs e)
         {
-            // The first two pieces join with no space between "obey" and "everything", so the
-            // shown text reads "obeyeverything".
-            var aboutTxt = "Jesus said, \"Therefore go and make disciples... teaching them to obey" +
+            var aboutTxt = "Jesus said, \"Therefore go and make disciples... teaching them to obey " +
                  "everything I have commanded you.\" Mt 28:19-20. " +
                 "\nOur foundation is not the amount of media at our disposal, "+
                  "but the message we are trying to communicate. However, in order" +

@@ -102,7 +102,10 @@ namespace DrabeTor.UI
                 ToggleLoading(true);
                 ToggleError(false);
 
-                var result = await new WebArchive().GetWebArchive(IntegrationManager.GetAudioArciveUrl());
+                var result = await new ArchiveManager().FetchFilesFromServerAsync(true, userLanguage.AudioArchiveLink)
+                    ?? throw new Exception("Failed to load the audio archive.\nPlease try again later.");
+                // The folders downloaded for this language follow the server's.
+                result.AddRange(DirectoryBrowser.GetDownloadedDirectories(userLanguage.Title));
 
                 // An empty or null result keeps the previous list on screen instead of clearing
                 // it.

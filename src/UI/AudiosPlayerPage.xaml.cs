@@ -125,6 +125,48 @@ namespace DrabeTor.UI
             }
         }
 
+        private async Task<bool> LoadArchive()
+        {
+            try
+            {
+                ToggleLoading(true);
+                ToggleError(false);
+
+                List<FileModel> result;
+                // A downloaded folder is read from the device, so it plays without internet.
+                if (rootDirectory.IsOfflineResource)
+                {
+                    result = DirectoryBrowser.GetDownloadedFiles(rootDirectory.FileName);
+                }
+                else
+                {
+                    if (!Utils.IsNetworkAvailable())
+                    {
+                        throw new Exception($"{Constants.NO_INTERNET_ICON}Cannot load the songs\nas there is no internet connectivity.");
+                    }
+                    if (!CheckIfSupported())
+                    {
+                        return true;
+                    }
+                    result = await new ArchiveManager().FetchFilesFromServerAsync(false, userLanguage.AudioArchiveLink + "/" + rootDirectory.FileName)
+                        ?? throw new Exception("Failed to load the audio files.\nPlease try again later.");
+                }
+
+                files.Clear();
+                result.ForEach(files.Add);
+                return true;
+            }
+            catch (Exception ex)
+            {
+                ToggleError(true, ex.Message);
+                return false;
+            }
+            finally
+            {
+                ToggleLoading(false);
+            }
+        }
+
         private void ToggleLoading(bool isRunning)
         {
             Device.BeginInvokeOnMainThread(() =>

@@ -1,7 +1,6 @@
 using System;
 using DrabeTor.Core;
 using DrabeTor.Modules;
-using DrabeTor.UI.Home;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
