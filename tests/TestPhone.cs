@@ -61,7 +61,9 @@ namespace DrabeTor.Tests
         public static void Home(string language = "English")
         {
             Start("7");
-            Host.WaitFor(() => Host.Visible.Title == "Home" && Host.Texts().Contains("English"));
+            // A first start loads the languages twice (the home page asks for the list while the
+            // menu's first load is on its way), and each load shows the home page.
+            Host.WaitFor(() => Seen("page MainPage 'Home'") == 2 && Host.Texts().Contains("English"));
             if (language != "English")
             {
                 Host.OpenMenu();
@@ -71,13 +73,15 @@ namespace DrabeTor.Tests
             }
         }
 
-        public static bool Saw(string text)
+        public static int Seen(string text)
         {
             lock (PhoneScreen.Shown)
             {
-                return PhoneScreen.Shown.Any(s => s.Contains(text));
+                return PhoneScreen.Shown.Count(s => s.Contains(text));
             }
         }
+
+        public static bool Saw(string text) => Seen(text) > 0;
 
         public static void WaitToSee(string text, int seconds = 15)
         {

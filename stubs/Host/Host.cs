@@ -157,6 +157,9 @@ namespace Stubs
             return new[] { element }.Concat(children);
         }
 
+        /// <summary>A named element on the screen; call it on the main thread.</summary>
+        public static T Find<T>(string name) where T : Element => (T)Find(name);
+
         private static Element Find(string name)
         {
             return Screen().FirstOrDefault(e => e.StyleId == name || (e as Button)?.Text == name)

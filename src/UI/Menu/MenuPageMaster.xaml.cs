@@ -133,12 +133,13 @@ namespace DrabeTor.UI.Menu
             private async void LoadLanguages()
             {
                 errorMessage = "";
-                // The collection is replaced rather than cleared, so the view only sees it after
-                // the LanguageItems change is raised below.
-                LanguageItems = new ObservableCollection<LanguageModel>();
-
                 LanguageManager lm = new LanguageManager();
                 List<LanguageModel> langList = await lm.FetchLanguagesFromServerAsync();
+
+                // The collection is replaced rather than cleared, so the view only sees it after
+                // the LanguageItems change is raised below. It is replaced once the fetch is back,
+                // so a second fetch started meanwhile does not add its items to the same list.
+                LanguageItems = new ObservableCollection<LanguageModel>();
 
                 if (langList != null)
                 {
