@@ -113,8 +113,10 @@ namespace DrabeTor.UI
                 {
                     // Replacing the collection swaps the list's source; re-setting BindingContext
                     // is what makes the ListView pick up the new instance, since the "files"
-                    // property raises no change notification.
+                    // property raises no change notification. It is cleared first, as setting the
+                    // same object again changes nothing.
                     this.files = new ObservableCollection<FileModel>(result);
+                    this.BindingContext = null;
                     this.BindingContext = this;
                 }
 

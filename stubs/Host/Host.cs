@@ -209,35 +209,29 @@ namespace Stubs
             return item.GetType().GetProperty("Title")?.GetValue(item)?.ToString() ?? item.ToString();
         }
 
-        private static (ListView, int, object) FindRow(string title)
+        /// <summary>The nth row of that title (a downloaded folder follows the server's of its name).</summary>
+        private static (ListView, int, object) FindRow(string title, int nth)
         {
-            foreach (var list in Screen().OfType<ListView>())
-            {
-                var items = (list.ItemsSource ?? new object[0]).Cast<object>().ToList();
-                var index = items.FindIndex(i => TitleOf(i) == title);
-                if (index >= 0)
-                {
-                    return (list, index, items[index]);
-                }
-            }
-            throw new InvalidOperationException($"no row '{title}' on the screen");
+            var rows = Screen().OfType<ListView>().SelectMany(list => (list.ItemsSource ?? new object[0]).Cast<object>()
+                .Select((item, index) => (list, index, item))).Where(row => TitleOf(row.item) == title).ToList();
+            return rows.Count >= nth ? rows[nth - 1] : throw new InvalidOperationException($"no row '{title}' #{nth} on the screen");
         }
 
-        public static void Row(string title)
+        public static void Row(string title, int nth = 1)
         {
             Loop.Invoke(() =>
             {
-                var (list, index, _) = FindRow(title);
+                var (list, index, _) = FindRow(title, nth);
                 list.NotifyRowTapped(index, null);
             });
         }
 
         /// <summary>A row's context action (a long press on Android).</summary>
-        public static void RowAction(string title, string action)
+        public static void RowAction(string title, string action, int nth = 1)
         {
             Loop.Invoke(() =>
             {
-                var (list, index, item) = FindRow(title);
+                var (list, index, item) = FindRow(title, nth);
                 var cell = ((ITemplatedItemsView<Cell>)list).TemplatedItems.ActivateContent(index, item);
                 var menu = cell.ContextActions.FirstOrDefault(m => m.Text == action)
                     ?? throw new InvalidOperationException($"row '{title}' has no '{action}'");
@@ -298,8 +292,8 @@ namespace Stubs
                 case "tap": Tap(rest); break;
                 case "type": Type(parts[0], parts[1]); break;
                 case "slide": Slide(parts[0], double.Parse(parts[1])); break;
-                case "row": Row(rest); break;
-                case "action": RowAction(parts[0], parts[1]); break;
+                case "row": Row(parts[0], parts.Length > 1 ? int.Parse(parts[1]) : 1); break;
+                case "action": RowAction(parts[0], parts[1], parts.Length > 2 ? int.Parse(parts[2]) : 1); break;
                 case "answer": Answer(rest); break;
                 case "back": Back(); break;
                 case "menu": OpenMenu(); break;
@@ -309,7 +303,7 @@ namespace Stubs
                 case "quit": Loop.Stop(); break;
                 case "": break;
                 default:
-                    Console.WriteLine("commands: tap NAME | type NAME | TEXT | slide NAME | VALUE | row TITLE | action TITLE | ACTION |"
+                    Console.WriteLine("commands: tap NAME | type NAME | TEXT | slide NAME | VALUE | row TITLE [| NTH] | action TITLE | ACTION [| NTH] |"
                         + " answer BUTTON | back | menu | airplane on|off | look | wait SECONDS | quit");
                     break;
             }
