@@ -83,6 +83,10 @@ namespace DrabeTor.Tests
             Host.WaitFor(() => Host.Text("lblTitle") == "Psalm 91" && Host.Text("lblStatus") == "Playing...");
             var files = ((AudiosPlayerPage)Host.Visible).files;
             Assert.Equal(new[] { false, true }, files.Select(f => f.IsPlaying));
+
+            Host.Back();
+            Host.Answer("No");
+            Host.WaitFor(() => Host.Visible is AudiosPage && !AudioManager.IsPlaying());
         }
 
         [Fact]
@@ -116,6 +120,8 @@ namespace DrabeTor.Tests
             Host.WaitFor(() => Host.Text("lblStatus") == "Playing...");
             Host.Tap("Share");
             TestPhone.WaitToSee("action sheet 'Found this content useful?': [Share content as file] [Share this app] [Support us]");
+            Host.Answer("Share content as file");
+            TestPhone.WaitToSee("file " + Path.Combine(Downloads, "psalm-91.wav"));
         }
 
         [Fact]

@@ -268,14 +268,14 @@ namespace Stubs
         }
 
         /// <summary>Waits until the condition, read on the main thread, holds.</summary>
-        public static void WaitFor(Func<bool> condition, int seconds = 15)
+        public static void WaitFor(Func<bool> condition, int seconds = 15, Func<string> shows = null)
         {
             var until = DateTime.Now.AddSeconds(seconds);
             while (!Loop.Invoke(condition))
             {
                 if (DateTime.Now > until)
                 {
-                    throw new TimeoutException("waited in vain; the screen shows: " + string.Join(" | ", Texts()));
+                    throw new TimeoutException("waited in vain; the screen shows: " + (shows ?? (() => string.Join(" | ", Texts())))());
                 }
                 Thread.Sleep(50);
             }

@@ -1,0 +1,42 @@
+using System.Linq;
+using DrabeTor.Core;
+using DrabeTor.Modules;
+using DrabeTor.UI;
+using Stubs;
+using Xamarin.Essentials;
+using Xunit;
+
+namespace DrabeTor.Tests
+{
+    public class VideoTests
+    {
+        [Fact]
+        public void ThePlaylistShowsEachVideosCountsAndATapOpensIt()
+        {
+            TestPhone.Home();
+            Host.Tap("btnVideo");
+            Host.WaitFor(() => Host.Visible is VideosPage && Host.Rows().Count == 2);
+            Assert.Equal(new[] { "Hope for today", "Walking in faith" }, Host.Rows());
+            var first = Host.Loop.Invoke(() => ((YoutubeViewModel)Host.Visible.BindingContext).YoutubeItems.First());
+            Assert.Equal((12045L, 310L, 42L), (first.ViewCount, first.LikeCount, first.CommentCount));
+            Assert.Equal(Config.URL_HOST + "media/banner.png", first.DefaultThumbnailUrl);
+
+            Host.Row("Walking in faith");
+            TestPhone.WaitToSee("browser opens https://www.youtube.com/watch?v=vid-en-2");
+        }
+
+        [Fact]
+        public void ALanguageWithoutVideosAndOfflineShowTheirTexts()
+        {
+            TestPhone.Home("Hindi");
+            Host.Loop.Invoke(() => Host.Visible.Navigation.PushAsync(new VideosPage()));
+            Host.WaitFor(() => Host.Texts().Contains("'Video' feature is not supported\n in the selected language (Hindi)."));
+
+            TestPhone.Home();
+            Connectivity.AirplaneMode = true;
+            Host.Tap("btnVideo");
+            Host.WaitFor(() => Host.Texts().Contains(Constants.ERROR_ICON + Constants.ERROR_INTERNET));
+            Assert.Empty(Host.Rows());
+        }
+    }
+}
