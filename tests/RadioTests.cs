@@ -51,14 +51,7 @@ namespace DrabeTor.Tests
         [Fact]
         public void ALanguageWithoutRadioAndOfflineShowTheirTexts()
         {
-            TestPhone.Home("Tamil");
-            Host.Loop.Invoke(() => Host.Visible.Navigation.PushAsync(new RadioPage()));
-            Host.WaitFor(() => Host.Texts().Contains("'Radio' feature is not supported\n in the selected language (Tamil)."));
-
-            TestPhone.Home();
-            Connectivity.AirplaneMode = true;
-            Host.Tap("btnRadio");
-            Host.WaitFor(() => Host.Texts().Contains(Constants.ERROR_ICON + Constants.ERROR_INTERNET));
+            TestPhone.NotSupportedThenOffline("Tamil", () => new RadioPage(), "Radio", "btnRadio");
             Assert.False(Host.IsShown("btnRadio"));
         }
     }

@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using DrabeTor.Core;
 using DrabeTor.Modules;
 using Stubs;
 using Xamarin.Essentials;
@@ -75,6 +76,22 @@ namespace DrabeTor.Tests
                 Host.Row(language);
                 Host.WaitFor(() => Host.Texts().Contains(language));
             }
+        }
+
+        /// <summary>
+        /// The page opened for a language without its link says it is not supported (the home page
+        /// hides its button, so it is pushed); offline, the button opens it with the internet message.
+        /// </summary>
+        public static void NotSupportedThenOffline(string language, Func<Page> page, string feature, string button)
+        {
+            Home(language);
+            Host.Loop.Invoke(() => Host.Visible.Navigation.PushAsync(page()));
+            Host.WaitFor(() => Host.Texts().Contains($"'{feature}' feature is not supported\n in the selected language ({language})."));
+
+            Home();
+            Connectivity.AirplaneMode = true;
+            Host.Tap(button);
+            Host.WaitFor(() => Host.Texts().Contains(Constants.ERROR_ICON + Constants.ERROR_INTERNET));
         }
 
         public static int Seen(string text)

@@ -28,14 +28,7 @@ namespace DrabeTor.Tests
         [Fact]
         public void ALanguageWithoutVideosAndOfflineShowTheirTexts()
         {
-            TestPhone.Home("Hindi");
-            Host.Loop.Invoke(() => Host.Visible.Navigation.PushAsync(new VideosPage()));
-            Host.WaitFor(() => Host.Texts().Contains("'Video' feature is not supported\n in the selected language (Hindi)."));
-
-            TestPhone.Home();
-            Connectivity.AirplaneMode = true;
-            Host.Tap("btnVideo");
-            Host.WaitFor(() => Host.Texts().Contains(Constants.ERROR_ICON + Constants.ERROR_INTERNET));
+            TestPhone.NotSupportedThenOffline("Hindi", () => new VideosPage(), "Video", "btnVideo");
             Assert.Empty(Host.Rows());
         }
     }

@@ -33,7 +33,7 @@ namespace Stubs
             DependencyService.Register<IDeserializer, PropertiesDeserializer>();
             DependencyService.Register<INotificationManager, NotificationShade>();
             MessagingCenter.Subscribe<Page, AlertArguments>(Loop, Page.AlertSignalName, (page, alert) =>
-                Open(alert, $"dialog '{alert.Title}': {alert.Message} [{alert.Accept}] [{alert.Cancel}]"));
+                Open(alert, $"dialog '{alert.Title}': {alert.Message} " + (alert.Accept == null ? "" : $"[{alert.Accept}] ") + $"[{alert.Cancel}]"));
             MessagingCenter.Subscribe<Page, ActionSheetArguments>(Loop, Page.ActionSheetSignalName, (page, sheet) =>
                 Open(sheet, $"action sheet '{sheet.Title}': [{string.Join("] [", sheet.Buttons)}] [{sheet.Cancel}]"));
         }
