@@ -68,7 +68,7 @@ namespace DrabeTor.Tests
             Start("7");
             // A first start loads the languages twice (the home page asks for the list while the
             // menu's first load is on its way), and each load shows the home page.
-            Host.WaitFor(() => Seen("page MainPage 'Home'") == 2 && Host.Texts().Contains("English"), 15, () => string.Join(" | ", PhoneScreen.Shown));
+            Host.WaitFor(() => Seen("page MainPage 'Home'") == 2 && Host.Texts().Contains("English"));
             if (language != "English")
             {
                 Host.OpenMenu();

@@ -209,11 +209,16 @@ namespace Stubs
             return item.GetType().GetProperty("Title")?.GetValue(item)?.ToString() ?? item.ToString();
         }
 
+        private static IEnumerable<(ListView list, int index, object item)> AllRows()
+        {
+            return Screen().OfType<ListView>().SelectMany(list => (list.ItemsSource ?? new object[0]).Cast<object>()
+                .Select((item, index) => (list, index, item)));
+        }
+
         /// <summary>The nth row of that title (a downloaded folder follows the server's of its name).</summary>
         private static (ListView, int, object) FindRow(string title, int nth)
         {
-            var rows = Screen().OfType<ListView>().SelectMany(list => (list.ItemsSource ?? new object[0]).Cast<object>()
-                .Select((item, index) => (list, index, item))).Where(row => TitleOf(row.item) == title).ToList();
+            var rows = AllRows().Where(row => TitleOf(row.item) == title).ToList();
             return rows.Count >= nth ? rows[nth - 1] : throw new InvalidOperationException($"no row '{title}' #{nth} on the screen");
         }
 
@@ -241,8 +246,7 @@ namespace Stubs
 
         public static List<string> Rows()
         {
-            return Loop.Invoke(() => Screen().OfType<ListView>()
-                .SelectMany(l => (l.ItemsSource ?? new object[0]).Cast<object>()).Select(TitleOf).ToList());
+            return Loop.Invoke(() => AllRows().Select(row => TitleOf(row.item)).ToList());
         }
 
         /// <summary>The texts on the screen.</summary>
@@ -254,7 +258,11 @@ namespace Stubs
 
         public static string Text(string name)
         {
-            return Loop.Invoke(() => Find(name) is Label label ? label.Text : ((InputView)Find(name)).Text);
+            return Loop.Invoke(() =>
+            {
+                var found = Find(name);
+                return found is Label label ? label.Text : ((InputView)found).Text;
+            });
         }
 
         public static bool IsShown(string name)
@@ -268,14 +276,14 @@ namespace Stubs
         }
 
         /// <summary>Waits until the condition, read on the main thread, holds.</summary>
-        public static void WaitFor(Func<bool> condition, int seconds = 15, Func<string> shows = null)
+        public static void WaitFor(Func<bool> condition, int seconds = 15)
         {
             var until = DateTime.Now.AddSeconds(seconds);
             while (!Loop.Invoke(condition))
             {
                 if (DateTime.Now > until)
                 {
-                    throw new TimeoutException("waited in vain; the screen shows: " + (shows ?? (() => string.Join(" | ", Texts())))());
+                    throw new TimeoutException("waited in vain; the screen shows: " + string.Join(" | ", Texts()));
                 }
                 Thread.Sleep(50);
             }

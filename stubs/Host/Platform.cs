@@ -6,8 +6,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Net.Http;
 using System.Reflection;
-using System.Security.Cryptography;
-using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using DrabeTor.Core;
@@ -128,13 +126,7 @@ namespace Stubs
 
         public string GetHash(string input) => GetMD5Hash(input);
 
-        public string GetMD5Hash(string input)
-        {
-            using (var md5 = MD5.Create())
-            {
-                return Convert.ToHexString(md5.ComputeHash(Encoding.UTF8.GetBytes(input)));
-            }
-        }
+        public string GetMD5Hash(string input) => Utils.ComputeMD5Hash(input);
 
         public double GetNamedSize(NamedSize size, Type targetElementType, bool useOldSizes)
         {
