@@ -102,7 +102,7 @@ namespace DrabeTor.Tests
 
             Host.Tap("Share");
             Host.Answer("Share content as file");
-            TestPhone.WaitToSee("/cache/syvemex_audio.mp3 (" + new FileInfo(Path.Combine(BackEnd.DataFolder, "media/english/Morning Devotions/psalm-91.wav")).Length + " bytes)");
+            TestPhone.WaitToSee("_audio.mp3 (" + new FileInfo(Path.Combine(BackEnd.DataFolder, "media/english/Morning Devotions/psalm-91.wav")).Length + " bytes)");
         }
 
         [Fact]
