@@ -125,6 +125,29 @@ namespace DrabeTor.Tests
         }
 
         [Fact]
+        public void AFileThatFailsToDownloadIsReportedAndTheOthersAreKept()
+        {
+            var missing = Path.Combine(BackEnd.DataFolder, "media/english/Morning Devotions/psalm-91.wav");
+            File.Move(missing, missing + ".away");
+            try
+            {
+                OpenArchive();
+                OpenFolder("Morning Devotions");
+                Host.WaitFor(() => Host.IsShown("btnDownload"));
+                Host.Tap("btnDownload");
+                Host.Answer("Yes");
+                Host.WaitFor(() => Host.Texts().Contains("Download failed!\n\nPlease try again later."));
+                Host.Tap("btnCancel");
+                Assert.True(Host.IsShown("btnDownload"));
+                Assert.Equal(new[] { "psalm-23.wav" }, Directory.GetFiles(Downloads).Select(Path.GetFileName));
+            }
+            finally
+            {
+                File.Move(missing + ".away", missing);
+            }
+        }
+
+        [Fact]
         public void DownloadedFilesAndFoldersAreDeletedOnceConfirmed()
         {
             DownloadMorningDevotions();

@@ -1,4 +1,5 @@
 using System.Reflection;
+using DrabeTor.Core;
 using DrabeTor.UI;
 using Stubs;
 using Xamarin.Forms;
@@ -28,6 +29,23 @@ namespace DrabeTor.Tests
 
             Host.Tap("lblLanguageSelected");
             Host.WaitFor(() => Host.Rows().Contains("Tamil"));
+        }
+
+        [Fact]
+        public void WithoutAStoredLanguageHomeAsksForOneAndRadioAndAudioSayNotSupported()
+        {
+            TestPhone.Home();
+            Host.Loop.Invoke(() => Application.Current.Properties.Remove(Constants.PROP_KEY_LANGUAGE_MODEL));
+            Host.OpenMenu();
+            Host.Row("Home");
+            Host.WaitFor(() => Host.Rows().Contains("Tamil"));
+            Assert.False(Host.IsShown("btnRadio"));
+
+            Host.Loop.Invoke(() => Host.Visible.Navigation.PushAsync(new RadioPage()));
+            Host.WaitFor(() => Host.Visible is RadioPage && Host.IsShown("lblNotSupported") && !Host.IsShown("viewRadio"));
+            Host.Loop.Invoke(() => Application.Current.Properties.Remove(Constants.PROP_KEY_LANGUAGE));
+            Host.Loop.Invoke(() => Host.Visible.Navigation.PushAsync(new AudiosPage()));
+            Host.WaitFor(() => Host.Visible is AudiosPage && Host.IsShown("lblNotSupported") && !Host.IsShown("viewAudio"));
         }
 
         [Fact]

@@ -57,6 +57,9 @@ namespace DrabeTor.Tests
             Host.WaitFor(() => Host.Visible is FeedbackPage);
             Host.Back();
             Host.WaitFor(() => Host.Visible is MainPage);
+            Host.OpenMenu();
+            Host.Row("Feedback");
+            Host.WaitFor(() => Host.Visible is FeedbackPage);
 
             Host.OpenMenu();
             Host.Row("About Us");

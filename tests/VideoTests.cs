@@ -23,6 +23,8 @@ namespace DrabeTor.Tests
 
             Host.Row("Walking in faith");
             TestPhone.WaitToSee("browser opens https://www.youtube.com/watch?v=vid-en-2");
+            Host.Row("Walking in faith");
+            Host.WaitFor(() => TestPhone.Seen("browser opens https://www.youtube.com/watch?v=vid-en-2") == 2);
         }
 
         [Fact]

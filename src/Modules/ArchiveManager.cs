@@ -37,8 +37,9 @@ namespace DrabeTor.Modules
 
             try
             {
-                // archivePath is appended to the host and endpoint as given, with no escaping.
-                Uri url = new Uri(string.Format(Config.URL_HOST + (isDirectoy ? Config.API_ARCHIVE_DIR : Config.API_ARCHIVE_FILE) + archivePath, string.Empty));
+                // archivePath is appended to the host and endpoint as given, with no escaping, after
+                // the format call, so a brace in it is kept as it is.
+                Uri url = new Uri(string.Format(Config.URL_HOST + (isDirectoy ? Config.API_ARCHIVE_DIR : Config.API_ARCHIVE_FILE), string.Empty) + archivePath);
 
                 using (HttpClient client = new HttpClient())
                 {
@@ -61,8 +62,8 @@ namespace DrabeTor.Modules
 
         /// <summary>
         /// Expects a JSON array of objects; a body that does not parse gives null. An item that
-        /// throws ends the loop and returns the items parsed so far. A missing title key is one
-        /// case: CleanString then gets null.
+        /// throws ends the loop and returns the items parsed so far. A missing key reads as empty
+        /// text, so an item without a title gets the default one.
         /// </summary>
         private List<FileModel> parseJsonResponse(bool isDirectoy, string jsonContent)
         {
@@ -117,7 +118,7 @@ namespace DrabeTor.Modules
         /// </summary>
         private string CleanString(string input)
         {
-            input = input.Trim();
+            input = (input ?? "").Trim();
             input = input.Replace("&#039;", "'");
             input = input.Replace("&amp;", "&");
 

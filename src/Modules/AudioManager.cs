@@ -127,13 +127,15 @@ namespace DrabeTor.Modules
 
         /// <summary>
         /// Swaps in new media without starting it, so Play must follow. The old Media's MetaChanged
-        /// handler is removed first, so only the new media's title reaches the callback.
+        /// handler is removed first, so only the new media's title reaches the callback, and the old
+        /// Media is released; the player lets go of its own hold when the new one is set.
         /// </summary>
         public static void SetMedia(string audioUrl, bool isOfflineResource = false)
         {
             if (media != null)
             {
                 media.MetaChanged -= Media_MetaChanged;
+                media.Dispose();
             }
 
             if (isOfflineResource)

@@ -31,9 +31,9 @@ namespace DrabeTor.UI
             this.files = new ObservableCollection<FileModel>();
             this.BindingContext = this;
 
-            // userLanguage is only set when a language has been saved, so this needs a saved
-            // language setting to run.
-            Title = userLanguage.GetDisplayTitle;
+            // userLanguage is only set when a language has been saved; without one the page says
+            // the audio is not supported.
+            Title = userLanguage?.GetDisplayTitle;
 
             // The archive reloads each time the page appears, not just once at construction.
             Appearing += AudioPage_AppearingAsync;
@@ -49,7 +49,7 @@ namespace DrabeTor.UI
 
         private bool CheckIfSupported()
         {
-            if (!string.IsNullOrEmpty(this.userLanguage.AudioArchiveLink))
+            if (!string.IsNullOrEmpty(this.userLanguage?.AudioArchiveLink))
             {
                 // Label visibility changes are marshalled to the UI thread because this runs after
                 // awaits in LoadArchive.
@@ -65,7 +65,7 @@ namespace DrabeTor.UI
 
                 Device.BeginInvokeOnMainThread(() =>
                 {
-                    this.lblNotSupported.Text = $"'Audio' feature is not supported{Environment.NewLine} in the selected language ({this.userLanguage.Title}).";
+                    this.lblNotSupported.Text = $"'Audio' feature is not supported{Environment.NewLine} in the selected language ({this.userLanguage?.Title}).";
                     this.lblNotSupported.IsVisible = true;
                     this.viewAudio.IsVisible = false;
                 });

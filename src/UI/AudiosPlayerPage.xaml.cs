@@ -436,6 +436,12 @@ namespace DrabeTor.UI
 
             Device.BeginInvokeOnMainThread(() =>
             {
+                // A drag may have begun since this update was queued; the thumb is then the user's.
+                if (ignoreSeekbarUpdate)
+                {
+                    return;
+                }
+
                 // The flag is raised around the programmatic Value set so that slider updates made
                 // from code are not treated as user input. It is static, so it is shared by every
                 // instance of this page.

@@ -186,6 +186,10 @@ namespace DrabeTor.UI
                                     ShowError("Registration failed");
                                 }
                             }
+                            else
+                            {
+                                ShowError("Registration failed");
+                            }
                         }
                     }
                 }

@@ -258,14 +258,14 @@ namespace DrabeTor.UI
         }
         private bool IsLanguageAvailable()
         {
-            // When no language is stored, the chooser opens and this page hides its content until
-            // it appears again.
-            if (String.IsNullOrEmpty(Utils.GetPropData<String>(Constants.PROP_KEY_LANGUAGE)))
+            // When no language (or only its title) is stored, the chooser opens and this page
+            // hides its content until it appears again.
+            if (String.IsNullOrEmpty(Utils.GetPropData<String>(Constants.PROP_KEY_LANGUAGE))
+                || (userLanguage = Utils.GetPropData<LanguageModel>(Constants.PROP_KEY_LANGUAGE_MODEL)) == null)
             {
                 this.ShowMenuLanguageSelection();
                 return false;
             }
-            userLanguage = Utils.GetPropData<LanguageModel>(Constants.PROP_KEY_LANGUAGE_MODEL);
             return true;
         }
         private async void OnRadioClicked(object sender, EventArgs args)
@@ -292,11 +292,13 @@ namespace DrabeTor.UI
                 if (AudioManager.IsPlaying())
                 {
                     AudioManager.Stop();
-                    // Detaching the callback keeps later player events from reaching this label,
-                    // so the idle state is restored by hand on the next lines.
+                    // Detaching the callback keeps later player events from reaching either label,
+                    // so the idle state of both clips is restored by hand on the next lines.
                     AudioManager.SetStatusUpdateCallback(null);
                     btnThought.Source = "play_idea.png";
                     UpdateThoughtStatus("Tap to Play");
+                    btnPromise.Source = "play_books.png";
+                    UpdatePromiseStatus("Tap to Play");
                 }
                 else
                 {
@@ -327,6 +329,8 @@ namespace DrabeTor.UI
                     AudioManager.SetStatusUpdateCallback(null);
                     btnPromise.Source = "play_books.png";
                     UpdatePromiseStatus("Tap to Play");
+                    btnThought.Source = "play_idea.png";
+                    UpdateThoughtStatus("Tap to Play");
                 }
                 else
                 {

@@ -15,12 +15,12 @@ namespace DrabeTor.UI
             LoadUserSettings();
             NotificationManager.Initialize();
             ToggleError(false);
-            // userLanguage stays null when no language is stored, and this line and
-            // CheckIfSupported then throw.
-            Title = "Radio | " + userLanguage.GetDisplayTitle;
+            // userLanguage stays null when no language is stored; the page then says the radio
+            // is not supported.
+            Title = "Radio | " + userLanguage?.GetDisplayTitle;
             lblTitle.Text = "";
             lblStatus.Text = "";
-            lblDescription.Text = userLanguage.GetDisplayTitle;
+            lblDescription.Text = userLanguage?.GetDisplayTitle;
             AudioManager.Refresh();
             // Callbacks may arrive off the UI thread, so both handlers marshal onto the main
             // thread.
@@ -43,6 +43,8 @@ namespace DrabeTor.UI
                     ToggleError(true, Constants.ERROR_INTERNET);
                     return;
                 }
+                // Hides an error left from an earlier, offline appearance.
+                ToggleError(false);
             });
         }
 
@@ -70,7 +72,7 @@ namespace DrabeTor.UI
 
         private bool CheckIfSupported()
         {
-            if (!string.IsNullOrEmpty(userLanguage.RadioLink))
+            if (!string.IsNullOrEmpty(userLanguage?.RadioLink))
             {
                 lblNotSupported.IsVisible = false;
                 viewRadio.IsVisible = true;
@@ -79,7 +81,7 @@ namespace DrabeTor.UI
             else
             {
                 lblNotSupported.Text = $"'Radio' feature is not supported" +
-                    Environment.NewLine + $" in the selected language ({userLanguage.Title}).";
+                    Environment.NewLine + $" in the selected language ({userLanguage?.Title}).";
                 lblNotSupported.IsVisible = true;
                 viewRadio.IsVisible = false;
                 return false;

@@ -108,6 +108,8 @@ namespace DrabeTor.UI
                 {
                     Modules.ShareManager.OpenUrl("https://www.youtube.com/watch?v="+ ytItem.VideoId);
                 }
+                // Cleared so that tapping the same video again selects, and opens, it anew.
+                ((ListView)sender).SelectedItem = null;
             }
         }
     }

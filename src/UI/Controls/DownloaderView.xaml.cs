@@ -95,6 +95,7 @@ namespace DrabeTor.UI.Controls
             int downloadCounter = 0;
             int totalFiles = filesWithUrl.Count;
             bool cancelledInOs = false;
+            bool downloadFailed = false;
 
             
             InitializeUI();
@@ -174,6 +175,8 @@ namespace DrabeTor.UI.Controls
                             cancelledInOs = true;
                             
                         }
+                        // A failed file does not stop the others; the end then reports the failure.
+                        downloadFailed |= file.Status == Plugin.DownloadManager.Abstractions.DownloadFileStatus.FAILED;
                     });
 
                     // A cancel by the system only closes the panel. A user cancel was already
@@ -197,13 +200,15 @@ namespace DrabeTor.UI.Controls
 
                 Device.BeginInvokeOnMainThread(() =>
                 {
-                    downloadStatus.Text = "Download completed!" + Environment.NewLine + Environment.NewLine + "Files are available in 'Audio'";
+                    downloadStatus.Text = downloadFailed
+                        ? "Download failed!" + Environment.NewLine + Environment.NewLine + "Please try again later."
+                        : "Download completed!" + Environment.NewLine + Environment.NewLine + "Files are available in 'Audio'";
                     btnCancel.Text = "OK";
                     fileDownloadProgress.Progress = 0;
                     downloadProgress.Progress = 0;
                 });
 
-                return true;
+                return !downloadFailed;
 
             }
             catch (Exception ex)

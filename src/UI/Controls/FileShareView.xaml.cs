@@ -113,6 +113,12 @@ namespace DrabeTor.UI.Controls
         /// </summary>
         void DownloadCompletedCallback(Object sender, AsyncCompletedEventArgs e)
         {
+            // A cancelled share was closed by OnCancelClicked; its partial file is not shared.
+            if(e.Cancelled)
+            {
+                return;
+            }
+
             if(e.Error != null)
             {
                 string errorMessage;

@@ -43,6 +43,8 @@ namespace DrabeTor.UI.Menu
                 return;
             }
             SwitchScreen(item);
+            // Cleared so that the same entry can be chosen again after back has gone home.
+            MasterPage.MenuListView.SelectedItem = null;
         }
 
         private void LangListView_ItemSelected(object sender, SelectedItemChangedEventArgs e)
