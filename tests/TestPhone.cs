@@ -37,10 +37,21 @@ namespace DrabeTor.Tests
         /// <summary>A new phone, online, with nothing stored but a registration id when given.</summary>
         public static void Start(string registrationId = null)
         {
-            if (Host.Loop != null)
+            if (Host.Loop == null)
             {
-                Host.Loop.Invoke(AudioManager.Refresh);
+                NewPhone(registrationId);
+                return;
             }
+            // In one step of the main thread, so that no save of the last app lands in between.
+            Host.Loop.Invoke(() =>
+            {
+                AudioManager.Refresh();
+                NewPhone(registrationId);
+            });
+        }
+
+        private static void NewPhone(string registrationId)
+        {
             Connectivity.AirplaneMode = false;
             if (Directory.Exists(DeviceDir))
             {
