@@ -12,7 +12,7 @@ namespace DrabeTor.Core
         public static string API_ARCHIVE_FILE = "api/archive/files?path=";
         public static string API_DAILYFILE = "api/daily?type=audio";
         public static string API_FEEDBACK = "api/feedback";
-        public static string API_REGISTRATON = "api/registration";
+        public static string API_REGISTRATION = "api/registration";
         public static string URL_MEDIA = URL_HOST + "media/";
 
         public static string URL_YOUTUBE_API = Environment.GetEnvironmentVariable("DRABETOR_YOUTUBE_API") ?? URL_HOST + "youtube/v3/";

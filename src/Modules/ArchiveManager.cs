@@ -25,7 +25,7 @@ namespace DrabeTor.Modules
         /// Returns null when offline, on a non-success status or on any request error. An empty
         /// JSON array gives an empty list, so null means nothing was fetched.
         /// </summary>
-        public async System.Threading.Tasks.Task<List<FileModel>> FetchFilesFromServerAsync(bool isDirectoy, string archivePath)
+        public async System.Threading.Tasks.Task<List<FileModel>> FetchFilesFromServerAsync(bool isDirectory, string archivePath)
         {
             List<FileModel> files = null;
 
@@ -39,7 +39,7 @@ namespace DrabeTor.Modules
             {
                 // archivePath is appended to the host and endpoint as given, with no escaping, after
                 // the format call, so a brace in it is kept as it is.
-                Uri url = new Uri(string.Format(Config.URL_HOST + (isDirectoy ? Config.API_ARCHIVE_DIR : Config.API_ARCHIVE_FILE), string.Empty) + archivePath);
+                Uri url = new Uri(string.Format(Config.URL_HOST + (isDirectory ? Config.API_ARCHIVE_DIR : Config.API_ARCHIVE_FILE), string.Empty) + archivePath);
 
                 using (HttpClient client = new HttpClient())
                 {
@@ -48,7 +48,7 @@ namespace DrabeTor.Modules
                         if (response.IsSuccessStatusCode)
                         {
                             string jsonContent = await response.Content.ReadAsStringAsync();
-                            files = parseJsonResponse(isDirectoy, jsonContent);
+                            files = parseJsonResponse(isDirectory, jsonContent);
                         }
                     }
                 }
@@ -65,7 +65,7 @@ namespace DrabeTor.Modules
         /// throws ends the loop and returns the items parsed so far. A missing key reads as empty
         /// text, so an item without a title gets the default one.
         /// </summary>
-        private List<FileModel> parseJsonResponse(bool isDirectoy, string jsonContent)
+        private List<FileModel> parseJsonResponse(bool isDirectory, string jsonContent)
         {
             List<FileModel> files = null;
             try
@@ -77,7 +77,7 @@ namespace DrabeTor.Modules
                     FileModel fileTemp = new FileModel();
 
                     fileTemp.AllowDirDownload = false;
-                    if (isDirectoy)
+                    if (isDirectory)
                     {
                         // A folder's "dir" value is its name and, once cleaned, also its title.
                         fileTemp.FileName = (string)item.GetValue(TAG_FOLDER);
@@ -102,7 +102,7 @@ namespace DrabeTor.Modules
                         fileTemp.Title = Constants.DEFAULT_PROG_NAME;
                     }
 
-                    fileTemp.IsDirectory = isDirectoy;
+                    fileTemp.IsDirectory = isDirectory;
                     files.Add(fileTemp);
                 }
             }

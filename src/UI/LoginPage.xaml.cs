@@ -156,7 +156,7 @@ namespace DrabeTor.UI
             try
             {
                 //setup url	
-                var uri = new Uri(string.Format( Config.URL_HOST + Config.API_REGISTRATON, string.Empty));
+                var uri = new Uri(string.Format( Config.URL_HOST + Config.API_REGISTRATION, string.Empty));
 
                 //setup form http content
                 using (var CLIENT = new HttpClient())

@@ -143,14 +143,14 @@ namespace DrabeTor.UI.Menu
 
                 if (langList != null)
                 {
-                    String savedLangingle = Utils.GetPropData<String>(Constants.PROP_KEY_LANGUAGE);
+                    String savedLanguage = Utils.GetPropData<String>(Constants.PROP_KEY_LANGUAGE);
 
                     // When no language is stored yet, the default title is stored on first load.
                     // Later loads then match against it.
-                    if (String.IsNullOrEmpty(savedLangingle))
+                    if (String.IsNullOrEmpty(savedLanguage))
                     {
-                        savedLangingle = Constants.DEFAULT_LANG_TITLE;
-                        Utils.SetPropData(Constants.PROP_KEY_LANGUAGE, savedLangingle, true);
+                        savedLanguage = Constants.DEFAULT_LANG_TITLE;
+                        Utils.SetPropData(Constants.PROP_KEY_LANGUAGE, savedLanguage, true);
                     }
 
                     foreach (LanguageModel l in langList)
@@ -158,7 +158,7 @@ namespace DrabeTor.UI.Menu
                         LanguageItems.Add(l);
                         // Matching is by Title. If several items share the saved title, the last
                         // one wins, both as selection and as the stored model.
-                        if (l.Title == savedLangingle)
+                        if (l.Title == savedLanguage)
                         {
                             selectedLang = l;
                             Utils.SetPropData(Constants.PROP_KEY_LANGUAGE_MODEL, l, true);
