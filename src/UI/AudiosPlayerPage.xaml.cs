@@ -282,8 +282,8 @@ namespace DrabeTor.UI
 
                 Dictionary<string, FileModel> filesWithUrl = new Dictionary<string, FileModel>();
 
-                var options = await DisplayAlert("Confirm download?", $"{filesToDownload.Count} files will be downloaded", "Yes", "No");
-                if (options)
+                var answer = await DisplayAlert("Confirm download?", $"{filesToDownload.Count} files will be downloaded", "Yes", "No");
+                if (answer)
                 {
                     foreach (var fm in filesToDownload)
                     {
@@ -312,8 +312,8 @@ namespace DrabeTor.UI
 
             Dictionary<string, FileModel> filesWithUrl = new Dictionary<string, FileModel>();
 
-            var options = await DisplayAlert("Confirm download?", $"Do you want to download '{fileToDownload.Title}'?", "Yes", "No");
-            if (options)
+            var answer = await DisplayAlert("Confirm download?", $"Do you want to download '{fileToDownload.Title}'?", "Yes", "No");
+            if (answer)
             {
                 foreach (var fm in filesToDownload)
                 {
@@ -612,8 +612,8 @@ namespace DrabeTor.UI
 
         private async void DownloadFileMenu_Clicked(object sender, EventArgs e)
         {
-            var options = (FileModel)((MenuItem)sender).CommandParameter;
-            DownloadSingleFile(options);
+            var file = (FileModel)((MenuItem)sender).CommandParameter;
+            DownloadSingleFile(file);
         }
 
         private async void DeleteMenu_Clicked(object sender, EventArgs e)
@@ -633,8 +633,8 @@ namespace DrabeTor.UI
                 });
             }
 
-            bool options = await DisplayAlert("Deletion Warning!", $"Are you sure to permanently delete '{file.Title}'?", "Yes", "No");
-            if (options)
+            bool answer = await DisplayAlert("Deletion Warning!", $"Are you sure to permanently delete '{file.Title}'?", "Yes", "No");
+            if (answer)
             {
                 if (await DirectoryBrowser.DeleteFile(file.FileName))
                 {
@@ -665,15 +665,15 @@ namespace DrabeTor.UI
             {
                 Device.BeginInvokeOnMainThread(async () =>
                 {
-                    bool options = await DisplayAlert("Minimize the app?", "This will continue playing in background.", "Yes", "No");
-                    if (options)
+                    bool answer = await DisplayAlert("Minimize the app?", "This will continue playing in background.", "Yes", "No");
+                    if (answer)
                     {
                         // Sending a HOME intent moves the app to the background without finishing
                         // the page, so the AudioManager playback keeps running.
-                        var i = new Android.Content.Intent(Android.Content.Intent.ActionMain);
-                        i.AddCategory(Android.Content.Intent.CategoryHome);
-                        i.SetFlags(Android.Content.ActivityFlags.NewTask);
-                        Android.App.Application.Context.StartActivity(i);
+                        var intent = new Android.Content.Intent(Android.Content.Intent.ActionMain);
+                        intent.AddCategory(Android.Content.Intent.CategoryHome);
+                        intent.SetFlags(Android.Content.ActivityFlags.NewTask);
+                        Android.App.Application.Context.StartActivity(intent);
                     }
                     else
                     {

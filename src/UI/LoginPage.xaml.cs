@@ -151,7 +151,7 @@ namespace DrabeTor.UI
             long regID = -1; //no error, no reg id
 
             //build data
-            var x = await BuildRequestDataAsync(username, phone);
+            var requestData = await BuildRequestDataAsync(username, phone);
             
             try
             {
@@ -159,18 +159,18 @@ namespace DrabeTor.UI
                 var uri = new Uri(string.Format( Config.URL_HOST + Config.API_REGISTRATION, string.Empty));
 
                 //setup form http content
-                using (var CLIENT = new HttpClient())
+                using (var client = new HttpClient())
                 {
-                    using (var Content = new MultipartFormDataContent())
+                    using (var content = new MultipartFormDataContent())
                     {
-                        foreach (var kvp in x)
+                        foreach (var kvp in requestData)
                         {
                             // Each pair becomes one multipart form field named by its key. The
                             // server reads the fields by these names.
-                            Content.Add(new StringContent(kvp.Value), kvp.Key);
+                            content.Add(new StringContent(kvp.Value), kvp.Key);
                         }
                         
-                        using (var response = await CLIENT.PostAsync (uri, Content))
+                        using (var response = await client.PostAsync (uri, content))
                         {
                             if (response.IsSuccessStatusCode)
                             {
@@ -179,8 +179,8 @@ namespace DrabeTor.UI
                                 // The reply must be JSON with a "response" array whose first item
                                 // has RegistrationID. A missing field or non-numeric text throws
                                 // here and ends in the catch below.
-                                string s = data.response[0].RegistrationID;
-                                regID = Int32.Parse(s);
+                                string strRegID = data.response[0].RegistrationID;
+                                regID = Int32.Parse(strRegID);
                                 if (regID <= 0)
                                 {
                                     ShowError("Registration failed");
@@ -215,7 +215,7 @@ namespace DrabeTor.UI
 
             var osVer = Xamarin.Essentials.DeviceInfo.VersionString;
             var osApi = Xamarin.Essentials.DeviceInfo.Platform.ToString();
-            var devDev = Xamarin.Essentials.DeviceInfo.Manufacturer;
+            var devManufacturer = Xamarin.Essentials.DeviceInfo.Manufacturer;
             var devMod = Xamarin.Essentials.DeviceInfo.Model;
             var pkg = Config.PACKAGE_NAME;
 
@@ -230,11 +230,11 @@ namespace DrabeTor.UI
 
             // The phone and its reversed form are passed in, so the app ID depends on the entered
             // number.
-            var x = Plugin.DeviceInfo.CrossDeviceInfo.Current.GenerateAppId(true, phone, Utils.ReverseString(phone));
+            var appId = Plugin.DeviceInfo.CrossDeviceInfo.Current.GenerateAppId(true, phone, Utils.ReverseString(phone));
 
             // The hash covers the app ID, device details, OS version and model, joined in this
             // order. Changing any part or the order gives a different hash for the same device.
-            var devHash = Utils.ComputeMD5Hash(x + deviceDets + osVer + devMod);
+            var devHash = Utils.ComputeMD5Hash(appId + deviceDets + osVer + devMod);
             
             return new[]
             {
@@ -247,7 +247,7 @@ namespace DrabeTor.UI
                 new KeyValuePair<string, string>("NetworkOperator", opName),
                 new KeyValuePair<string, string>("OsVersion", osVer),
                 new KeyValuePair<string, string>("OsAPI", osApi),
-                new KeyValuePair<string, string>("Device", devDev),
+                new KeyValuePair<string, string>("Device", devManufacturer),
                 new KeyValuePair<string, string>("DeviceModel", devMod),
                 new KeyValuePair<string, string>("AppPackage", pkg),
                 new KeyValuePair<string, string>("AppVersion", appVer),

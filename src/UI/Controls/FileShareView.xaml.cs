@@ -54,7 +54,7 @@ namespace DrabeTor.UI.Controls
             // against zero.
             progress = 0;
 
-            Uri download_link_uri = new Uri(downloadLink);
+            Uri downloadUri = new Uri(downloadLink);
 
             // Removing before adding keeps exactly one handler per event, so repeated shares on
             // the shared static client never fire the callbacks twice.
@@ -71,7 +71,7 @@ namespace DrabeTor.UI.Controls
             }
 
             //download file for sharing
-            client.DownloadFileAsync(download_link_uri, filePath);
+            client.DownloadFileAsync(downloadUri, filePath);
         }
 
         public void Close()
