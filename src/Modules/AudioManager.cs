@@ -112,7 +112,7 @@ namespace DrabeTor.Modules
                 // Skipped while the length is unknown (0), which avoids dividing by zero. Ceiling
                 // rounds up any part of a percent: 61 s into 600 s is 10.17, sent as 11. The
                 // result is clamped to 0..100.
-                int percent = (int)Math.Ceiling(((double)mediaPlayer.Time / (double)mediaPlayer.Length) * 100);
+                int percent = (int)Math.Ceiling(((double)mediaPlayer.Time / mediaPlayer.Length) * 100);
                 if (percent < 0) percent = 0;
                 else if (percent > 100) percent = 100;
 

@@ -155,8 +155,6 @@ namespace DrabeTor.UI
 
         async void OnFileSelected(object sender, ItemTappedEventArgs e)
         {
-            var tappedResult = (ListView)sender;
-
             if (e.Item == null)
                 return;
 
@@ -206,7 +204,7 @@ namespace DrabeTor.UI
 
                 } else
                 {
-                    await this.DisplayAlert("Failed to delete!", $"Problem occurred in deleting this directory", "OK");
+                    await this.DisplayAlert("Failed to delete!", "Problem occurred in deleting this directory", "OK");
                 }    
             }
         }

@@ -187,7 +187,6 @@ namespace DrabeTor.UI
 
         async void OnFileSelected(object sender, ItemTappedEventArgs e)
         {
-            _ = (ListView)sender;
             if (e.Item == null)
             {
                 return;

@@ -119,7 +119,7 @@ namespace DrabeTor.UI
             // Runs on UI thread. Modify UI directly..
             Device.BeginInvokeOnMainThread(() =>
             {
-                lblThoughtStatus.Text = (string)status;
+                lblThoughtStatus.Text = status;
 
                 // A stop event replaces the raw status just shown with the idle icon and text.
                 if (status.Equals(AudioManager.EVENT_STOPPED))
@@ -146,7 +146,7 @@ namespace DrabeTor.UI
             // Runs on UI thread. Modify UI directly..
             Device.BeginInvokeOnMainThread(() =>
             {
-                lblPromiseStatus.Text = (string)status;
+                lblPromiseStatus.Text = status;
 
                 if (status.Equals(AudioManager.EVENT_STOPPED))
                 {

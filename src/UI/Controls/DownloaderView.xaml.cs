@@ -114,13 +114,12 @@ namespace DrabeTor.UI.Controls
                 // The save path is the last segment of the URL path, not FileModel.FileName. For
                 // example, ".../a/track1.mp3" saves to folderName/track1.mp3. The callback
                 // captures folderName as set above.
-                Plugin.DownloadManager.CrossDownloadManager.Current.PathNameForDownloadedFile = (file) =>
+                downloadManager.PathNameForDownloadedFile = (file) =>
                 {
-                    string fileName = "";
                     Android.Net.Uri uri = Android.Net.Uri.Parse(file.Url);
-                    fileName = uri.Path.Split('/').Last();
+                    string fileName = uri.Path.Split('/').Last();
                     return Path.Combine(folderName, fileName);
-                }; ;
+                };
 
                 foreach (KeyValuePair<string, FileModel> entry in filesWithUrl)
                 {
@@ -134,7 +133,7 @@ namespace DrabeTor.UI.Controls
                         fileDownloadProgress.Progress = 0;
                         // Counts the file being started, so file 2 of 4 shows 0.5 before it
                         // finishes.
-                        downloadProgress.Progress = (double)((double)downloadCounter / totalFiles);
+                        downloadProgress.Progress = (double)downloadCounter / totalFiles;
                         downloadStatus.Text = "Downloading file (" + downloadCounter + " of " + totalFiles + ")";
                     });
 
@@ -160,7 +159,7 @@ namespace DrabeTor.UI.Controls
                             {
                                 Device.BeginInvokeOnMainThread(() =>
                                 {
-                                    fileDownloadProgress.Progress = (double)((double)bytesWritten / bytesExpected);
+                                    fileDownloadProgress.Progress = (double)bytesWritten / bytesExpected;
                                     
                                 });
                             }
